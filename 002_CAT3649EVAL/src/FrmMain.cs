@@ -517,6 +517,7 @@ namespace CAT3649EVAL
             this.Name = "FrmMain";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "CAT3649 EVAL BOARD  Rev. 1.1";
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.FrmMain_FormClosed);
             this.Load += new System.EventHandler(this.FrmMain_Load);
             this.pwmBox.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.intensSlider)).EndInit();
