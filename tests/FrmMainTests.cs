@@ -253,29 +253,40 @@ namespace CAT3649EVAL.Tests
         }
 
         [Fact]
-        public void DeviceArrivalOfTheBoardSaysAttachedAndOfAnotherEnds()
+        public void DeviceChangesOfAnotherDeviceLeaveTheBoardAndRemovingTheBoardEnds()
         {
             Start();
-            DeviceChange(Field<string>("myDevicePathName").ToUpperInvariant());
+            string board = Field<string>("myDevicePathName").ToUpperInvariant();
+            const string other = @"\\?\hid#vid_0001&pid_0002#1#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+            DeviceChange(Arrival, board);
             Assert.Equal("Device attached", Text("listBox"));
-            Assert.True(form.deviceDetected);
 
-            DeviceChange(@"\\?\hid#vid_0001&pid_0002#1#{4d1e55b2-f16f-11cf-88cb-001111000030}");
+            DeviceChange(Arrival, other);
+            DeviceChange(Removal, other);
+            Assert.True(form.deviceDetected);
+            Assert.True(form.Visible);
+
+            DeviceChange(Removal, board);
+            Assert.Equal("CAT3649EVAL Board removed", Text("listBox"));
             Assert.False(form.deviceDetected);
+            Assert.False(form.Visible);
         }
 
+        const int Arrival = 0x8000, Removal = 0x8004;
+
         /// <summary>
-        /// WM_DEVICECHANGE with DBT_DEVICEARRIVAL and a device-interface broadcast naming path, as
-        /// Windows sends it; the name follows the 12-byte header and the class GUID.
+        /// WM_DEVICECHANGE with change (DBT_DEVICEARRIVAL or DBT_DEVICEREMOVECOMPLETE) and a
+        /// device-interface broadcast naming path, as Windows sends it; the name follows the
+        /// 12-byte header and the class GUID.
         /// </summary>
-        void DeviceChange(string path)
+        void DeviceChange(int change, string path)
         {
             byte[] name = Encoding.UTF8.GetBytes(path + "\0");
             IntPtr broadcast = Marshal.AllocHGlobal(28 + name.Length);
             Marshal.WriteInt32(broadcast, 0, 28 + name.Length);
             Marshal.WriteInt32(broadcast, 4, 5);
             Marshal.Copy(name, 0, broadcast + 28, name.Length);
-            typeof(Form).GetMethod("WndProc", Any).Invoke(form, new object[] { Message.Create(form.Handle, 0x219, new IntPtr(0x8000), broadcast) });
+            typeof(Form).GetMethod("WndProc", Any).Invoke(form, new object[] { Message.Create(form.Handle, 0x219, new IntPtr(change), broadcast) });
             Marshal.FreeHGlobal(broadcast);
         }
     }

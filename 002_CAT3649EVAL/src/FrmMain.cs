@@ -595,7 +595,6 @@ namespace CAT3649EVAL
 
             try
                 {
-                // Any arrival whose path differs from the board's ends the program.
                 if (m.WParam.ToInt32() == Hid.DBT_DEVICEARRIVAL)
                     {
 
@@ -604,19 +603,14 @@ namespace CAT3649EVAL
                         {
                         listBox.Text = "Device attached";
                     }
-                    else
-                    {
-                        FrmMy.deviceDetected = false;
-                        Application.Exit();
-                    }
                     }
                 else if (m.WParam.ToInt32() == Hid.DBT_DEVICEREMOVECOMPLETE)
                     {
-                    Application.Exit();
                     if (MyDeviceManagement.DeviceNameMatch(m, myDevicePathName))
                         {
                         listBox.Text = "CAT3649EVAL Board removed";
                         FrmMy.deviceDetected = false;
+                        Application.Exit();
                         }
                     }
                 }
@@ -979,8 +973,9 @@ namespace CAT3649EVAL
                 }
             }
        /// <summary>
-       /// The read buffer is sized from the device's input report length and replaces inputBuffer.
-       /// From then on, inputBuffer's length follows the device rather than the initial 9.
+       /// The read buffer is sized from the device's input report length and replaces inputBuffer
+       /// when the read succeeds. From then on, inputBuffer's length follows the device rather than
+       /// the initial 9.
        /// </summary>
        private void ReadReport()
             {
@@ -990,7 +985,10 @@ namespace CAT3649EVAL
                 {
                 Hid.InputReportViaInterruptTransfer myInputReportViaInterruptTransfer = new Hid.InputReportViaInterruptTransfer();
                 myInputReportViaInterruptTransfer.Read(hidHandle, readHandle, writeHandle, ref deviceDetected, ref ReadBuffer, ref bytesRead);
-                inputBuffer = ReadBuffer;
+                if (bytesRead == true)
+                    {
+                    inputBuffer = ReadBuffer;
+                    }
                 }
             catch (Exception exep)
                 {
