@@ -8,9 +8,9 @@ namespace PWM1
     {
         private int ton;
         private int toff;
-        private string txt1;
-        private string txt2;
-        private Color c = Color.Red;
+        private string tonText;
+        private string toffText;
+        private Color color = Color.Red;
         private System.ComponentModel.IContainer components = null;
 
         public PWM1()
@@ -22,11 +22,11 @@ namespace PWM1
         {
             get
             {
-                return txt1;
+                return tonText;
             }
             set
             {
-                txt1 = value;
+                tonText = value;
                 this.Invalidate();
             }
         }
@@ -35,11 +35,11 @@ namespace PWM1
         {
             get
             {
-                return txt2;
+                return toffText;
             }
             set
             {
-                txt2 = value;
+                toffText = value;
                 this.Invalidate();
             }
         }
@@ -74,11 +74,11 @@ namespace PWM1
         {
             get
             {
-                return c;
+                return color;
             }
             set
             {
-                c = value;
+                color = value;
                 this.Invalidate();
             }
         }
@@ -93,7 +93,7 @@ namespace PWM1
             Point pt = new Point();
             pt.X = 55;
             pt.Y = 75;
-            Pen p = new Pen(c, 1);
+            Pen p = new Pen(color, 1);
             pe.Graphics.DrawLine(p, pt.X, pt.Y, pt.X + 30, pt.Y);
             pe.Graphics.DrawLine(p, pt.X + 30, pt.Y, pt.X + 30, pt.Y - 50);
             // The high part starts at x=85 and is ton pixels wide. With ton=100 the falling edge
@@ -105,14 +105,14 @@ namespace PWM1
             pe.Graphics.DrawLine(p, pt.X + 30 + ton, pt.Y, pt.X + 30 + 255, pt.Y);
             pe.Graphics.DrawLine(p, pt.X + 30 + 255, pt.Y, pt.X + 30 + 255, pt.Y - 50);
             Font f = new Font("Microsoft Sans Serif", 9, FontStyle.Regular);
-            pe.Graphics.DrawString(txt1, f, Brushes.Blue, 10, 80);
+            pe.Graphics.DrawString(tonText, f, Brushes.Blue, 10, 80);
             // The off-time label follows the falling edge 20 px to its right, but once that would
             // pass 230 it is pinned at x=250. With ton=100 the label sits at 205, while with
             // ton=126 the sum is 231 and it moves to 250.
             if (pt.X + 50 + ton > 230)
-                pe.Graphics.DrawString(txt2, f, Brushes.Blue, 250, 80);
+                pe.Graphics.DrawString(toffText, f, Brushes.Blue, 250, 80);
             else
-                pe.Graphics.DrawString(txt2, f, Brushes.Blue, pt.X + 50 + ton, 80);
+                pe.Graphics.DrawString(toffText, f, Brushes.Blue, pt.X + 50 + ton, 80);
             // Both the font and the pen are created on every paint and must be released here.
             f.Dispose();
             p.Dispose();

@@ -63,8 +63,8 @@ namespace adim1
 			base.OnPaint(pe);
 			int lineX;
 			int highY;
-			int son_a=0;
-			int son_b=0;
+			int endX=0;
+			int endY=0;
 			Point p1=new Point(20,80);
 			lineX=p1.X+45;
 			// highY is 25, 55 px above the baseline at y=80; the final drop uses the same 55.
@@ -83,15 +83,15 @@ namespace adim1
 
 					// Each pass also moves lineX by 4, so pulse i starts 8*i px right of the
 					// first, with a 4 px low then a 4 px high. With step=3 and lineX starting at
-					// 65, the trace ends at son_a=89, that is 65+8*step.
+					// 65, the trace ends at endX=89, that is 65+8*step.
 					for(int i=0 ; i<step ; i++)
 					{
 						pe.Graphics.DrawLine(p,lineX+(i*4),highY,lineX+(i*4),p1.Y);
 						pe.Graphics.DrawLine(p,lineX+(i*4),p1.Y,lineX+((i+1)*4),p1.Y);
 						pe.Graphics.DrawLine(p,lineX+((i+1)*4),p1.Y,lineX+((i+1)*4),highY);
 						pe.Graphics.DrawLine(p,lineX+((i+1)*4),highY,lineX+((i+2)*4),highY);	
-						son_a=lineX+((i+2)*4);
-						son_b=highY;
+						endX=lineX+((i+2)*4);
+						endY=highY;
 						lineX=lineX+4;
 						
 					}
@@ -108,19 +108,19 @@ namespace adim1
 						pe.Graphics.DrawLine(p,lineX+(i*4),p1.Y,lineX+((i+1)*4),p1.Y);
 						pe.Graphics.DrawLine(p,lineX+((i+1)*4),p1.Y,lineX+((i+1)*4),highY);
 						pe.Graphics.DrawLine(p,lineX+((i+1)*4),highY,lineX+((i+2)*4),highY);	
-						son_a=lineX+((i+2)*4);
-						son_b=highY;
+						endX=lineX+((i+2)*4);
+						endY=highY;
 						lineX=lineX+4;
 					}
 					if(en==1)
 					{
-						// son_a and son_b are set only by the loop, so with step 0 or below the
+						// endX and endY are set only by the loop, so with step 0 or below the
 						// drop starts from the unshifted lineX.
 						if(step>0)
 						{
-							pe.Graphics.DrawLine(p,son_a,son_b,son_a+15,son_b);
-							pe.Graphics.DrawLine(p,son_a+15,son_b,son_a+15,son_b+55);
-							pe.Graphics.DrawLine(p,son_a+15,son_b+55,son_a+45,son_b+55);
+							pe.Graphics.DrawLine(p,endX,endY,endX+15,endY);
+							pe.Graphics.DrawLine(p,endX+15,endY,endX+15,endY+55);
+							pe.Graphics.DrawLine(p,endX+15,endY+55,endX+45,endY+55);
 						}
 						else
 						{
