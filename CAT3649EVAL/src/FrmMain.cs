@@ -141,12 +141,12 @@ namespace CAT3649EVAL
             // 
             // adim1
             // 
-            this.adim1.En = ((byte)(0));
+            this.adim1.En = 0;
             this.adim1.Location = new System.Drawing.Point(5, 16);
             this.adim1.Name = "adim1";
             this.adim1.Size = new System.Drawing.Size(355, 100);
-            this.adim1.Start = ((byte)(0));
-            this.adim1.Step = ((byte)(0));
+            this.adim1.Start = 0;
+            this.adim1.Step = 0;
             this.adim1.TabIndex = 0;
             this.adim1.TabStop = false;
             this.adim1.Text = "Pulse - Dimming";
@@ -441,7 +441,7 @@ namespace CAT3649EVAL
             // groupBox6
             // 
             this.groupBox6.Controls.Add(this.listBox);
-            this.groupBox6.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(192)))), ((int)(((byte)(0)))), ((int)(((byte)(192)))));
+            this.groupBox6.ForeColor = System.Drawing.Color.FromArgb(192, 0, 192);
             this.groupBox6.Location = new System.Drawing.Point(6, 398);
             this.groupBox6.Name = "groupBox6";
             this.groupBox6.Size = new System.Drawing.Size(509, 48);
@@ -926,13 +926,7 @@ namespace CAT3649EVAL
         /// </summary>
         private static void DisplayException(Exception e)
             {
-            String Msg = null;
-            String Output = null;
-
-            Msg = "Exception: " + e.Message;
-            Output = "Unexpected Exception";
-
-            MessageBox.Show(Msg, Output, MessageBoxButtons.OK);
+            MessageBox.Show("Exception: " + e.Message, "Unexpected Exception", MessageBoxButtons.OK);
             Application.Exit();
             }
         /// <summary>
@@ -947,7 +941,7 @@ namespace CAT3649EVAL
 
             try
                 {
-                OutputReportBuffer = new Byte[((int)(CAT3649_HID.Capabilities.OutputReportByteLength))];
+                OutputReportBuffer = new Byte[CAT3649_HID.Capabilities.OutputReportByteLength];
 
 
                 int i;
@@ -980,7 +974,7 @@ namespace CAT3649EVAL
        private void ReadReport()
             {
             Boolean bytesRead = false;
-            Byte[] ReadBuffer = new Byte[((int)(CAT3649_HID.Capabilities.InputReportByteLength))];
+            Byte[] ReadBuffer = new Byte[CAT3649_HID.Capabilities.InputReportByteLength];
             try
                 {
                 Hid.InputReportViaInterruptTransfer myInputReportViaInterruptTransfer = new Hid.InputReportViaInterruptTransfer();
@@ -1012,7 +1006,7 @@ namespace CAT3649EVAL
                 {
                 if (deviceDetected == true)
                     {
-                    OutputReportBuffer = new Byte[((int)(CAT3649_HID.Capabilities.OutputReportByteLength))];
+                    OutputReportBuffer = new Byte[CAT3649_HID.Capabilities.OutputReportByteLength];
                     OutputReportBuffer[0] = 0x03;
 
                     int i;
@@ -1070,7 +1064,7 @@ namespace CAT3649EVAL
         private void timer1_Tick(object sender, EventArgs e)
         {
             byte[] Buffer = new byte[9];
-            byte[] a = null;
+            byte[] reply = null;
             double dsns = 0;
 
             if (deviceDetected == false)
@@ -1080,11 +1074,11 @@ namespace CAT3649EVAL
                 }
                 else
                 {
-            a = adcMas(3);
+            reply = adcMas(3);
             // Bytes 4 and 5 of the reply hold the reading, low byte first. It is scaled so that
             // 1023 counts equal 3.43 V; for example, raw 512 gives 1.72 V.
-            dsns = a[4] + 256 * a[5];
-            dsns = (3.43f) * dsns / 1023; 
+            dsns = reply[4] + 256 * reply[5];
+            dsns = 3.43f * dsns / 1023;
 
             vcBox.Text = dsns.ToString("f") + "  V ";
             // 1.72 V maps to (int)(172 / 3.5) = 49 %. Full scale, 3.43 V, gives 98 %, so readings
@@ -1093,21 +1087,21 @@ namespace CAT3649EVAL
             ledBox.Text = progressBar1.Value + " %";
             // This is integer math: 49 * 256 / 100 = 125, so the duty byte is 125 and byte 2 is
             // one higher at 126. At 98 % these are 250 and 251, so neither byte wraps.
-            dsns = progressBar1.Value * (256)/ 100;
+            dsns = progressBar1.Value * 256 / 100;
             Buffer[0] = 0x01;
             Buffer[1] = 0x31;
-            Buffer[2] = (byte)(((dsns)+ 1));          
-            Buffer[3] = (byte)(dsns);      
+            Buffer[2] = (byte)(dsns + 1);
+            Buffer[3] = (byte)dsns;
   
             deviceWrite(Buffer);
             
-            this.ton = (byte)(dsns );
+            this.ton = (byte)dsns;
             
-            this.toff = (byte)(255-(dsns ));
+            this.toff = (byte)(255 - dsns);
             // Ton and Toff share a 256-count period drawn as 3.3 ms. For example, 125 counts gives
             // Ton 1.61 ms and Toff 1.69 ms.
-            this.tonText = "Ton = " + ((ton * 3.3 / 256)).ToString("f") + " ms";
-            this.toffText = "Toff = " + (((3.3) - (ton * 3.3 / 256))).ToString("f") + " ms";
+            this.tonText = "Ton = " + (ton * 3.3 / 256).ToString("f") + " ms";
+            this.toffText = "Toff = " + (3.3 - ton * 3.3 / 256).ToString("f") + " ms";
             pwm1.Culoare = Color.Blue;
             pwm1.TonTEXT = tonText;
             pwm1.ToffTEXT = toffText;
@@ -1209,7 +1203,7 @@ namespace CAT3649EVAL
                 pwm1.TonTEXT = "0.0ms";
                 pwm1.ToffTEXT = "3.30ms";
                 enFlag = false;
-                grayLED.Show(); ;
+                grayLED.Show();
                 redLED.Hide();
                 progressBar1.Value = 0;
                 ledBox.Text = "0%"; 
@@ -1253,7 +1247,7 @@ namespace CAT3649EVAL
                 adimBox.Enabled = false;
                 intensSlider.Visible = true;
                 enFlag = false;
-                grayLED.Show(); ;
+                grayLED.Show();
                 redLED.Hide();
                 progressBar1.Value = 0;
                 ledBox.Text = "0%"; 
@@ -1295,19 +1289,18 @@ namespace CAT3649EVAL
             if (deviceDetected == true)
                 {
                 timer1.Stop();
-                int intens;
-                intens = intensSlider.Value;
+                int intens = intensSlider.Value;
                 Buffer[0] = 0x01;
                 Buffer[1] = 0x31;
-                Buffer[3] = (byte)(intens);
+                Buffer[3] = (byte)intens;
                 deviceWrite(Buffer);
                 ledBox.Text = (100 * intens / 0xFF).ToString() + " %";
                 progressBar1.Value = (intens * 100 / 256);
-                pwm1.ValueOn = (int)(byte)(intens);
-                pwm1.ValueOff = (int)(byte)(255-intens);
+                pwm1.ValueOn = intens;
+                pwm1.ValueOff = 255 - intens;
                
-                tonText = "Ton = " + ((intens * 3.3 / 256)).ToString("f") + " ms";
-                toffText = "Toff = " + ((3.3 - (intens * 3.3 / 256))).ToString("f") + " ms";
+                tonText = "Ton = " + (intens * 3.3 / 256).ToString("f") + " ms";
+                toffText = "Toff = " + (3.3 - intens * 3.3 / 256).ToString("f") + " ms";
 
                 pwm1.Culoare = Color.Blue;
                 pwm1.TonTEXT = tonText;
@@ -1328,8 +1321,8 @@ namespace CAT3649EVAL
                 enFlag = !enFlag;
                 if (enFlag == false)
                 {
-                    this.adim1.Start = 00;
-                    grayLED.Show(); ;
+                    this.adim1.Start = 0;
+                    grayLED.Show();
                     redLED.Hide();
                     Buffer[0] = 0x01;
                     Buffer[1] = 0x02;
@@ -1346,7 +1339,7 @@ namespace CAT3649EVAL
                     stepValue = 1;
                     progressBar1.Value = 32;
                     stepBox.Text = stepValue.ToString ();
-                    grayLED.Hide(); ;
+                    grayLED.Hide();
                     redLED.Show();
              
 
@@ -1379,7 +1372,7 @@ namespace CAT3649EVAL
                 // adim1 takes the step zero-based.
                 this.adim1.Step = stepValue -1;
                 progressBar1.Value = progressBar1.Value - 1;
-                if (progressBar1.Value == 00) progressBar1.Value = 32;
+                if (progressBar1.Value == 0) progressBar1.Value = 32;
                 ledBox.Text = (100 * progressBar1.Value / 32).ToString() + " %";
                 timer2.Enabled = true;
                 timer2.Start();
@@ -1411,7 +1404,7 @@ namespace CAT3649EVAL
                 stepBox.Text = stepValue.ToString();
                 this.adim1.Step = stepValue - 1;
                 progressBar1.Value = progressBar1.Value - 1;
-                if (progressBar1.Value == 00) progressBar1.Value = 32;
+                if (progressBar1.Value == 0) progressBar1.Value = 32;
                 ledBox.Text = (100 * progressBar1.Value / 32).ToString() + " %";
             }
         }
